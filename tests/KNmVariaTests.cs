@@ -179,7 +179,7 @@ namespace KNmVariaBD.Tests
             Assert.Contains("System.InvalidCastException", e.Message);
         }
 
-        void Login(string user)
+        void LoginThenRestartServer(string user)
         {
             object dataOut;
             string error;
@@ -191,7 +191,7 @@ namespace KNmVariaBD.Tests
         [Fact]
         public void AfterTheServerDrops_TheLoginIsReplayedAndTheCallRetried()
         {
-            Login("ana");
+            LoginThenRestartServer("ana");
             object dataOut = null;
             string error = null;
             int result = 0;
@@ -205,7 +205,7 @@ namespace KNmVariaBD.Tests
         [Fact]
         public void AfterTheServerDrops_ARefusedLoginGivesTheServerText()
         {
-            Login("");
+            LoginThenRestartServer("");
             object dataOut;
             string error;
             var e = Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));

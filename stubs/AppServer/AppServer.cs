@@ -27,8 +27,8 @@ namespace AppServer
 
         static void Main(string[] args)
         {
-            Open(int.Parse(args[0]));
-            Console.WriteLine("listening on net.tcp://localhost:" + args[0] + "/" + nameof(IKNmVariaWCF));
+            ServiceHost host = Open(int.Parse(args[0]));
+            Console.WriteLine("listening on " + host.Description.Endpoints[0].Address);
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
 
