@@ -17,8 +17,8 @@ namespace KNmVariaBD
         /// </summary>
         void Set_Appserver(string valueA, string valueB);
         /// <summary>
-        /// Returns 0 rather than throwing when the server cannot be reached. The reconnect logic
-        /// checks only for 1 as failure.
+        /// Returns 0 rather than throwing when the server cannot be reached, with p_data_out set to
+        /// 0. The reconnect logic treats that, and a return of 1, as failure.
         /// </summary>
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);

@@ -53,30 +53,34 @@ namespace KNmVariaBD
 
         /// <summary>
         /// Rebuilds the channel from the saved endpoint values and replays the last login. A login
-        /// result of 1 is treated as failure and raised with the server's error text. This needs an
-        /// earlier Set_Appserver and ProgramLogin; otherwise the saved values are null.
+        /// result of 1, or a login that could not reach the server, is treated as failure and
+        /// raised with the error text. This needs an earlier Set_Appserver and ProgramLogin;
+        /// otherwise the saved values are null.
         /// </summary>
         void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // ProgramLogin turns communication and timeout errors into a return of 0. A reconnect
-            // that cannot reach the server therefore passes here, and the retried call that
-            // follows fails instead.
-            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // ProgramLogin turns communication and timeout errors into a return of 0 with
+            // p_data_out set to 0 in place of the server's array.
+            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
 
         /// <summary>
-        /// Creates a new channel on every call. The previous channel is overwritten without being
-        /// closed.
+        /// Creates a new channel on every call. The previous channel is aborted first, as it may
+        /// be the one that has just failed.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<KNmVariaBD.ServiceReference.IKNmVariaWCF>(valueA, valueB).Channel;            
         }
 
