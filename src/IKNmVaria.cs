@@ -15,7 +15,7 @@ namespace KNmVariaBD
         /// Must be called before any other member so that the channel exists. The arguments are
         /// passed unchanged to ServiceWrapper.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         /// <summary>
         /// Returns 0 rather than throwing when the server cannot be reached, with p_data_out set to
         /// 0. The reconnect logic treats that, and a return of 1, as failure.

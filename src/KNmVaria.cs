@@ -41,8 +41,8 @@ namespace KNmVariaBD
         /// Endpoint arguments saved by Set_Appserver so that InicializaServer can rebuild the
         /// channel.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public KNmVaria()
         {
@@ -59,7 +59,7 @@ namespace KNmVariaBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin turns communication and timeout errors into a return of 0 with
             // p_data_out set to 0 in place of the server's array.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
@@ -72,16 +72,16 @@ namespace KNmVariaBD
         /// Creates a new channel on every call. The previous channel is aborted first, as it may
         /// be the one that has just failed.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<KNmVariaBD.ServiceReference.IKNmVariaWCF>(valueA, valueB).Channel;            
+            com = new ServiceWrapper<KNmVariaBD.ServiceReference.IKNmVariaWCF>(host, port).Channel;            
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
