@@ -7,8 +7,8 @@ using System.ServiceModel;
 namespace KNmVariaBD
 {
     /// <summary>
-    /// COM-visible bridge over the WCF channel in com. Every call is forwarded, and WCF exceptions
-    /// are turned into COMException for the COM client. On CommunicationException or
+    /// COM-visible bridge over a WCF channel. Every call is forwarded, and WCF exceptions are
+    /// turned into COMException for the COM client. On CommunicationException or
     /// TimeoutException, some calls reconnect through InicializaServer and retry once. The retry is
     /// not wrapped, so a second failure reaches COM as a raw .NET exception.
     /// </summary>
@@ -22,7 +22,7 @@ namespace KNmVariaBD
         /// Null until Set_Appserver runs. Any forwarded call made before that throws
         /// NullReferenceException, which the generic catch reports as a COMException.
         /// </summary>
-        ServiceReference.IKNmVariaWCF com;
+        ServiceReference.IKNmVariaWCF channel;
 
         /// <summary>
         /// User-facing text shown in place of the underlying exception message when a call gives up
@@ -77,11 +77,11 @@ namespace KNmVariaBD
             g_host = host;
             g_port = port;
 
-            if (com != null)
+            if (channel != null)
             {
-                ((IClientChannel)com).Abort();
+                ((IClientChannel)channel).Abort();
             }
-            com = new ServiceWrapper<KNmVariaBD.ServiceReference.IKNmVariaWCF>(host, port).Channel;            
+            channel = new ServiceWrapper<KNmVariaBD.ServiceReference.IKNmVariaWCF>(host, port).Channel;            
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
@@ -105,7 +105,7 @@ namespace KNmVariaBD
             try
             {
                 object obj;
-                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                obj = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull so that the COM caller receives a
                 // database-null variant rather than an empty one.
                 if (obj == null)
@@ -127,7 +127,7 @@ namespace KNmVariaBD
                 // server before the connection dropped, the same delta may be applied twice.
                 InicializaServer();
                 object obj;
-                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                obj = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (obj == null)
                 {
                     return DBNull.Value;
@@ -141,7 +141,7 @@ namespace KNmVariaBD
             {
                 InicializaServer();
                 object obj;
-                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                obj = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (obj == null)
                 {
                     return DBNull.Value;
@@ -192,7 +192,7 @@ namespace KNmVariaBD
             try
             {
                 object obj;
-                obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramarr, ref OwnerData);
+                obj = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramarr, ref OwnerData);
                 // Params is reset to an empty string rather than receiving paramarr back, so the
                 // caller never sees parameter values the server returns.
                 Params = "";
@@ -206,7 +206,7 @@ namespace KNmVariaBD
             {
                 InicializaServer();
                 object obj;
-                obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramarr, ref OwnerData);
+                obj = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramarr, ref OwnerData);
                 Params ="";
                 return obj;
             }
@@ -214,7 +214,7 @@ namespace KNmVariaBD
             {
                 InicializaServer();
                 object obj;
-                obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramarr, ref OwnerData);
+                obj = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramarr, ref OwnerData);
                 Params = "";
                 return obj;
             }
@@ -241,7 +241,7 @@ namespace KNmVariaBD
 
             try
             {
-                return com.AS_DataRequest(ProviderName, paramarr);
+                return channel.AS_DataRequest(ProviderName, paramarr);
 
             }
             catch (System.ServiceModel.FaultException e )
@@ -251,7 +251,7 @@ namespace KNmVariaBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, paramarr);
+                return channel.AS_DataRequest(ProviderName, paramarr);
             }
             catch (System.TimeoutException e)
             {
@@ -269,7 +269,7 @@ namespace KNmVariaBD
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -278,7 +278,7 @@ namespace KNmVariaBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (System.TimeoutException e)
             {
@@ -294,7 +294,7 @@ namespace KNmVariaBD
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -303,7 +303,7 @@ namespace KNmVariaBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException e)
             {
@@ -319,7 +319,7 @@ namespace KNmVariaBD
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -328,7 +328,7 @@ namespace KNmVariaBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException e)
             {
@@ -348,7 +348,7 @@ namespace KNmVariaBD
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -386,7 +386,7 @@ namespace KNmVariaBD
                 // is rethrown as a COMException.
                 object[] pDataIn = (object[])p_data_in;
                 object[] pDataOut;
-                int result = com.ProgramLogin(pDataIn, out pDataOut, out p_txtError);
+                int result = channel.ProgramLogin(pDataIn, out pDataOut, out p_txtError);
                 p_data_out = pDataOut;
                 return result;
             }
@@ -432,7 +432,7 @@ namespace KNmVariaBD
             try
             {
                 object[] pDataOut;
-                int result = com.Generic(pDataIn, out pDataOut);
+                int result = channel.Generic(pDataIn, out pDataOut);
 
                 pDataOUT = pDataOut;
                 return result;
@@ -464,7 +464,7 @@ namespace KNmVariaBD
         {
             try
             {
-                return com.BuscarFechaServidor();
+                return channel.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -488,7 +488,7 @@ namespace KNmVariaBD
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                channel.ActualizarSalidas(pStCodProg);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -514,7 +514,7 @@ namespace KNmVariaBD
             {
                 object[] pDataIn = (object[])pArrPrograma;
                 object[] pDataOut;
-                com.BuscarPathProgramaArreglo(pDataIn, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
+                channel.BuscarPathProgramaArreglo(pDataIn, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
                 pDataOUT = pDataOut;
             }
             catch (System.ServiceModel.FaultException e)
@@ -541,7 +541,7 @@ namespace KNmVariaBD
             {
                 object[] pDataIn = (object[])pDataIN;
                
-                int result = com.GenerarRMT(pDataIn);
+                int result = channel.GenerarRMT(pDataIn);
                 return result;
             }
             catch (System.ServiceModel.FaultException e)
@@ -568,7 +568,7 @@ namespace KNmVariaBD
             {
                 object[] pDataIn;
                 pDataIn = (Object[])pDataIN;
-                com.AsignaEmpresa(pDataIn);
+                channel.AsignaEmpresa(pDataIn);
 
             }
             catch (System.ServiceModel.FaultException e)
@@ -599,7 +599,7 @@ namespace KNmVariaBD
             {
                 object[] pDataIn = (object[])pDataIN;
                 object[] pDataOut;
-                int result = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
+                int result = channel.EjecutarSQL(pDataIn, out pDataOut, out pStError);
                 pDataOUT = pDataOut;
                 return result;
             }
@@ -614,7 +614,7 @@ namespace KNmVariaBD
                 InicializaServer();
                 object[] pDataIn = (object[])pDataIN;
                 object[] pDataOut;
-                int result = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
+                int result = channel.EjecutarSQL(pDataIn, out pDataOut, out pStError);
                 pDataOUT = pDataOut;
                 return result;
             }
@@ -623,7 +623,7 @@ namespace KNmVariaBD
                 InicializaServer();
                 object[] pDataIn = (object[])pDataIN;
                 object[] pDataOut;
-                int result = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
+                int result = channel.EjecutarSQL(pDataIn, out pDataOut, out pStError);
                 pDataOUT = pDataOut;
                 return result;
             }
@@ -645,15 +645,15 @@ namespace KNmVariaBD
         /// </summary>
         public void Dispose()
         {
-            if (com != null)
+            if (channel != null)
             {
-                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                if (((IClientChannel)channel).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)com).Abort();
+                    ((IClientChannel)channel).Abort();
                 }
                 else
                 {
-                    ((IClientChannel)com).Close();
+                    ((IClientChannel)channel).Close();
                 }
             }
         }
