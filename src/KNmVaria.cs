@@ -384,9 +384,8 @@ namespace KNmVariaBD
                 g_data_in = p_data_in;
                 // p_data_in must be an object[]. Any other type throws InvalidCastException, which
                 // is rethrown as a COMException.
-                object[] pDataIn = (object[])p_data_in;
                 object[] pDataOut;
-                int result = channel.ProgramLogin(pDataIn, out pDataOut, out p_txtError);
+                int result = channel.ProgramLogin((object[])p_data_in, out pDataOut, out p_txtError);
                 p_data_out = pDataOut;
                 return result;
             }
@@ -512,9 +511,8 @@ namespace KNmVariaBD
         {
             try
             {
-                object[] pDataIn = (object[])pArrPrograma;
                 object[] pDataOut;
-                channel.BuscarPathProgramaArreglo(pDataIn, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
+                channel.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
                 pDataOUT = pDataOut;
             }
             catch (System.ServiceModel.FaultException e)
@@ -539,10 +537,7 @@ namespace KNmVariaBD
         {
             try
             {
-                object[] pDataIn = (object[])pDataIN;
-               
-                int result = channel.GenerarRMT(pDataIn);
-                return result;
+                return channel.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -566,9 +561,7 @@ namespace KNmVariaBD
         {
             try
             {
-                object[] pDataIn;
-                pDataIn = (Object[])pDataIN;
-                channel.AsignaEmpresa(pDataIn);
+                channel.AsignaEmpresa((object[])pDataIN);
 
             }
             catch (System.ServiceModel.FaultException e)
@@ -597,9 +590,8 @@ namespace KNmVariaBD
         {
             try
             {
-                object[] pDataIn = (object[])pDataIN;
                 object[] pDataOut;
-                int result = channel.EjecutarSQL(pDataIn, out pDataOut, out pStError);
+                int result = channel.EjecutarSQL((object[])pDataIN, out pDataOut, out pStError);
                 pDataOUT = pDataOut;
                 return result;
             }
@@ -612,18 +604,16 @@ namespace KNmVariaBD
                 // Reconnect and login first. If the login is refused, COMException escapes from
                 // this catch and the SQL is not retried.
                 InicializaServer();
-                object[] pDataIn = (object[])pDataIN;
                 object[] pDataOut;
-                int result = channel.EjecutarSQL(pDataIn, out pDataOut, out pStError);
+                int result = channel.EjecutarSQL((object[])pDataIN, out pDataOut, out pStError);
                 pDataOUT = pDataOut;
                 return result;
             }
             catch (System.TimeoutException e)
             {
                 InicializaServer();
-                object[] pDataIn = (object[])pDataIN;
                 object[] pDataOut;
-                int result = channel.EjecutarSQL(pDataIn, out pDataOut, out pStError);
+                int result = channel.EjecutarSQL((object[])pDataIN, out pDataOut, out pStError);
                 pDataOUT = pDataOut;
                 return result;
             }
