@@ -49,7 +49,7 @@ namespace KNmVariaBD.Tests
         }
     }
 
-    public class JobTests : ServerTests
+    public class CallTests : ServerTests
     {
         [Fact]
         public void ProgramLogin_SendsTheUserAndReturnsTheServerAnswer()
